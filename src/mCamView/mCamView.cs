@@ -2238,8 +2238,9 @@ namespace mCamView
 					Log2File("Magic ID error");
 					return;
 				}
-				// Big-endian, matching how SendPacket writes it.
-				ushort packetLength = (ushort)(packet[2] * 256 + packet[3]);
+				// Big-endian, matching how SendPacket writes it. The length counts from byte 4, so the
+				// packet ends 4 bytes further on; the parsers walk up to that end.
+				ushort packetLength = (ushort)(packet[2] * 256 + packet[3] + 4);
 				if (!packet[4].Equals((byte)1))	// version
 				{
 					return;
@@ -2314,7 +2315,7 @@ namespace mCamView
 
 		/// <summary>
 		/// TLV walk starting after the 6-byte header. Each step skips 2 + the length byte. The walk
-		/// stops at VAR_END or when index reaches the header length value. String values stop at
+		/// stops at VAR_END or at the end of the packet that the header length gives. String values stop at
 		/// their first zero byte.
 		/// </summary>
 		private bool ParseIpAddressIndication(byte[] packet, ushort packetLength)
