@@ -103,15 +103,27 @@ namespace mCamView.Tests
 			app.WaitFor(() => app.Ui(() => app.List.View) == View.List);
 		}
 
-		[Fact]
-		public void J07_PlayOpensPlayerWithStreamUrl()
+		private int PlayGarden()
 		{
 			AppFixture.KillPlayers();
 			int mark = app.HelperLog().Length;
 			app.Select("Garden", "001001001", "view01");
-			app.Click(app.Context("Play"));
+			// Play is taken again only once the last launch has settled, as a user finds.
+			app.WaitFor(delegate
+			{
+				app.Click(app.Context("Play"));
+				System.Threading.Thread.Sleep(1000);
+				return app.HelperLog().Substring(mark).Contains("PLAY_REQ");
+			});
 			app.WaitLog(mark, "window 0 streams 001001001");
 			app.WaitLog(mark, "Pocket Player: rtsp://127.0.0.1/001001001.view01");
+			return mark;
+		}
+
+		[Fact]
+		public void J07_PlayOpensPlayerWithStreamUrl()
+		{
+			PlayGarden();
 		}
 
 		[Fact]
@@ -233,17 +245,7 @@ namespace mCamView.Tests
 		[Fact]
 		public void J12_ArrowKeysSteerTheMotorOnlyWithPlayerInFront()
 		{
-			AppFixture.KillPlayers();
-			int mark = app.HelperLog().Length;
-			app.Select("Garden", "001001001", "view01");
-			// Play is taken again only once the last launch has settled, as a user finds.
-			app.WaitFor(delegate
-			{
-				app.Click(app.Context("Play"));
-				System.Threading.Thread.Sleep(1000);
-				return app.HelperLog().Substring(mark).Contains("PLAY_REQ");
-			});
-			app.WaitLog(mark, "Pocket Player: rtsp://127.0.0.1/001001001.view01");
+			int mark = PlayGarden();
 			System.Threading.Thread.Sleep(1500);
 
 			AppFixture.Xdotool("search --sync --name \"Pocket Player\" windowfocus");
