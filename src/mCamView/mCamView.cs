@@ -2517,7 +2517,7 @@ namespace mCamView
 			}
 			// UpdatingCamID was stored by doing_AutoSearchSearch, because this reply is matched to
 			// the last request rather than read from the packet.
-			update3GPPSettingsForm(my3gppSettingsForm._3gpp_enable_btn, UpdatingCamID, disabled3gpp, bandwidth, autoSelect, frameRate, resolutionX, resolutionY, micEnabled);
+			update3GPPSettingsForm(this, UpdatingCamID, disabled3gpp, bandwidth, autoSelect, frameRate, resolutionX, resolutionY, micEnabled);
 			return true;
 		}
 

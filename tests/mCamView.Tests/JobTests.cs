@@ -167,6 +167,8 @@ namespace mCamView.Tests
 		public void J08_VideoSettingsShowUpdateAndShowTheChange()
 		{
 			_3GPP_settings settings = OpenVideoSettings("Garden", "001001001");
+			// Shown on the UI thread, not the receive thread that read the reply.
+			Assert.False(app.Ui(() => settings.InvokeRequired));
 			Assert.Equal(2, app.Ui(() => settings._3gpp_bandwidth_comboBox.SelectedIndex));
 			Assert.Equal(1, app.Ui(() => settings._3gpp_resolution_comboBox.SelectedIndex));
 			Assert.Equal(5, app.Ui(() => settings._3gpp_frame_rate_comboBox.SelectedIndex));
