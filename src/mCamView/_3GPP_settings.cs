@@ -301,6 +301,7 @@ namespace mCamView
 				this.camID_str = null;
 				this.DialogResult = DialogResult.OK;
 			}
+			authDlg.Dispose();
 			authDlg = null;
 		}
 

@@ -1327,6 +1327,7 @@ namespace mCamView
 		{
 			CamIDInfo camIDInfo = new CamIDInfo(mlistView, xmlconfig);
 			camIDInfo.ShowDialog();
+			camIDInfo.Dispose();
 		}
 
 		/// <summary>
@@ -1392,6 +1393,7 @@ namespace mCamView
 
 					CamIDInfo camIDInfo = new CamIDInfo(mlistView, xmlconfig, camEntry);
 					camIDInfo.ShowDialog();
+					camIDInfo.Dispose();
 					xmlconfig.Save("mCamView.xml");
 					try
 					{

@@ -46,6 +46,7 @@ namespace mCamView.Tests
 			app.Fill(dialog, "Shed", "004004004", "pw");
 			app.Press(dialog, "OK");
 			app.WaitFor(() => app.Names().Contains("Shed"));
+			app.WaitFor(() => dialog.IsDisposed);
 			VAkos.ConfigSetting entry = app.Ui(() => (VAkos.ConfigSetting)app.List.Items.Cast<ListViewItem>().Last().Tag);
 			Assert.Equal("004004004", entry["CamID"].Value);
 			Assert.Equal("pw", entry["Password"].Value);
@@ -62,6 +63,7 @@ namespace mCamView.Tests
 			app.Press(dialog, "OK");
 			app.WaitFor(() => File.ReadAllText(Path.Combine(app.WorkDir, "mCamView.xml")).Contains("Front door"));
 			Assert.Contains("Front door", app.Names());
+			Assert.True(dialog.IsDisposed);
 			Assert.DoesNotContain("Door", app.Names());
 		}
 
@@ -151,7 +153,7 @@ namespace mCamView.Tests
 			return (_3GPP_settings)app.WaitForm(f => f is _3GPP_settings);
 		}
 
-		private void Update(_3GPP_settings settings, string user, string password)
+		private Form Update(_3GPP_settings settings, string user, string password)
 		{
 			app.Press(settings, "Update");
 			Form auth = app.WaitForm(f => f is CAuthentication);
@@ -161,6 +163,7 @@ namespace mCamView.Tests
 				auth.Controls["password_textBox"].Text = password;
 			});
 			app.Press(auth, "OK");
+			return auth;
 		}
 
 		[Fact]
@@ -174,9 +177,10 @@ namespace mCamView.Tests
 			Assert.Equal(5, app.Ui(() => settings._3gpp_frame_rate_comboBox.SelectedIndex));
 			Assert.Equal(1, app.Ui(() => settings._3gpp_mic_comboBox.SelectedIndex));
 			app.Ui(settings, delegate { settings._3gpp_frame_rate_comboBox.SelectedIndex = 6; });
-			Update(settings, "admin", "admin01");
+			Form auth = Update(settings, "admin", "admin01");
 			Assert.Contains("Update OK!", app.Answer("OK"));
 			app.WaitFor(() => !app.Ui(() => settings.Visible));
+			Assert.True(auth.IsDisposed);
 
 			settings = OpenVideoSettings("Garden", "001001001");
 			Assert.Equal(6, app.Ui(() => settings._3gpp_frame_rate_comboBox.SelectedIndex));
