@@ -377,6 +377,7 @@ namespace mCamView
 			PCMD_GET_ALL_COORDINATE = 0xA0,
 		}
 
+		private delegate void ParseReceivedPacketDelegate(byte[] packet);
 		public delegate void update3GPPSettingsFormDelegate(Control control_item, string camID, byte disabled_3gpp, int bandwidth_indx, byte auto_select_enabled, int frame_rate, int resolutionX, int resolutionY, byte mic_enabled);
 		#endregion
 
@@ -549,7 +550,7 @@ namespace mCamView
 				while(true)
 				{
 					listenSocket.ReceiveFrom(udpReceiveBuffer, ref senderep);
-					ParseReceivedPacket(udpReceiveBuffer);
+					Invoke(new ParseReceivedPacketDelegate(ParseReceivedPacket), new Object[] { udpReceiveBuffer });
 				}
 			}
 			catch (System.Net.Sockets.SocketException socketerr) 
@@ -1636,7 +1637,7 @@ namespace mCamView
 		}
 
 		/// <summary>
-		/// Runs on the receive thread when a settings reply arrives, so it re-invokes itself on the
+		/// Runs when a settings reply arrives; called from another thread, it re-invokes itself on the
 		/// control's UI thread before touching the form.
 		/// </summary>
 		public void update3GPPSettingsForm(Control control_item, string camID, byte disabled_3gpp, int bandwidth_indx, byte auto_select_enabled, int frame_rate, int resolutionX, int resolutionY, byte mic_enabled)
@@ -2227,7 +2228,7 @@ namespace mCamView
 
 		#region  MessageHandling
 		/// <summary>
-		/// Every datagram from the helper comes through here on the receive thread. It rejects
+		/// Every datagram from the helper comes through here on the UI thread. It rejects
 		/// anything that does not start with A0 0A, reads the big-endian length, and drops versions
 		/// other than 1. Only the listed OPs are handled; all others are ignored silently.
 		/// </summary>

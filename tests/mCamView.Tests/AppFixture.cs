@@ -163,6 +163,7 @@ namespace mCamView.Tests
 		public string Answer(string button)
 		{
 			Form box = WaitForm(f => f.GetType().Name == "MessageBoxForm");
+			bool offUiThread = Ui(() => box.InvokeRequired);
 			string text = string.Join("|", box.GetType().GetFields(BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public)
 				.Where(f => f.FieldType == typeof(string)).Select(f => (string)f.GetValue(box)));
 			box.Invoke(new MethodInvoker(delegate
@@ -171,6 +172,8 @@ namespace mCamView.Tests
 				if (b != null) b.PerformClick(); else box.Close();
 			}));
 			WaitFor(() => !box.Visible);
+			// Every box, a reply's too, is built on the UI thread: libgdiplus is not safe across threads.
+			Assert.False(offUiThread);
 			return text;
 		}
 
