@@ -171,7 +171,7 @@ namespace mCamView.Tests
 				Button b = box.Controls.OfType<Button>().FirstOrDefault(c => c.Text == button);
 				if (b != null) b.PerformClick(); else box.Close();
 			}));
-			WaitFor(() => !box.Visible);
+			WaitFor(() => !box.IsHandleCreated);
 			// Every box, a reply's too, is built on the UI thread: libgdiplus is not safe across threads.
 			Assert.False(offUiThread);
 			return text;
