@@ -526,8 +526,8 @@ namespace mCamView
 		/// <summary>
 		/// Receive loop on a background thread. It binds UDP to loopback port 6038 (helper port +
 		/// 1) and parses every datagram in place. The single 1554-byte buffer is reused, so parsers
-		/// must trust the header length, not the buffer size. Any socket error ends the loop, and
-		/// nothing restarts it.
+		/// must trust the header length, not the buffer size. A socket error while receiving is
+		/// logged and the loop goes on; one from the bind ends it.
 		/// </summary>
 		public void StartReceiveFrom()
 		{
@@ -549,7 +549,17 @@ namespace mCamView
 
 				while(true)
 				{
-					listenSocket.ReceiveFrom(udpReceiveBuffer, ref senderep);
+					try
+					{
+						listenSocket.ReceiveFrom(udpReceiveBuffer, ref senderep);
+					}
+					catch (System.Net.Sockets.SocketException socketerr)
+					{
+						// Such as a reset reported after a send to an unlistened port: log it and
+						// keep receiving.
+						Log2File(string.Format("socket err = {0}", socketerr.ToString()));
+						continue;
+					}
 					Invoke(new ParseReceivedPacketDelegate(ParseReceivedPacket), new Object[] { udpReceiveBuffer });
 				}
 			}
@@ -1072,12 +1082,13 @@ namespace mCamView
 		}
 
 		/// <summary>
-		/// Runs once a second. It releases a pending play only when process_time compares equal to
-		/// the current time.
+		/// Runs once a second. It releases a launched play still held in the tick that reaches
+		/// process_time.
 		/// </summary>
 		private void process_timer_Tick(object sender, System.EventArgs e)
 		{
-			if(process_time.Equals(DateTime.Now))
+			TimeSpan sinceProcessTime = DateTime.Now.Subtract(process_time);
+			if(state_is_in_process && sinceProcessTime >= TimeSpan.Zero && sinceProcessTime.TotalMilliseconds < process_timer.Interval)
 			{
 				stateMutex.WaitOne();
 				mlistView.ItemActivate += new EventHandler(ItemActivate);
@@ -1333,7 +1344,8 @@ namespace mCamView
 
 		/// <summary>
 		/// app_activated is set only at the end of the constructor, so closing before then does
-		/// nothing. Shutdown order: save the config, unhook the keyboard, ask the helper to close,
+		/// nothing; it is cleared here, so the Closing that Close raises does nothing either.
+		/// Shutdown order: save the config, unhook the keyboard, ask the helper to close,
 		/// abort this app's threads, then close the form.
 		/// </summary>
 		private void ExitMenuItem_Click(object sender, System.EventArgs e)
@@ -1342,6 +1354,7 @@ namespace mCamView
 			{
 				return;
 			}
+			app_activated = false;
 			if(xmlconfig != null)
 			{
 				xmlconfig.Save("mCamView.xml");
@@ -1575,6 +1588,7 @@ namespace mCamView
 			System.Windows.Forms.Cursor.Show();
 			state_is_failed = true;
 			state_is_discontinuous = false;
+			state_is_in_process = true;
 			mlistView.ItemActivate -= new EventHandler(ItemActivate);
 			stateMutex.ReleaseMutex();
 			// Forget the cached player window so TopForgroundWindowIsPlay finds the new player.
@@ -1818,6 +1832,7 @@ namespace mCamView
 			Microsoft.Win32.RegistryKey key=Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software\\Philips\\Platform4PocketPlayer", false);
 			if(key!=null)
 			{
+				key.Close();
 				return true;
 			}
 			return false;
@@ -1834,6 +1849,7 @@ namespace mCamView
 				key.SetValue("NetworkBufferSize", (int)5);
 				key.SetValue("NetworkTimeOutData", (int)8);
 				key.SetValue("NetworkTimeOutConnection", (int)5);
+				key.Close();
 			}
 		}
 
@@ -1855,6 +1871,7 @@ namespace mCamView
 			if(key!=null)
 			{
 				key.SetValue("", name);
+				key.Close();
 			}
 			else
 			{
@@ -2582,10 +2599,9 @@ namespace mCamView
 					camView_launch_method = "0";
 					return false;
 				}
-				// errorMessages is indexed by failedReason - 1, so this requires failedReason to
-				// be 1 to 10. A reply with a window number but reason 0 would index -1 and be
-				// caught by ParseReceivedPacket's handler.
-				if (windowNo != 255)
+				// errorMessages is indexed by failedReason - 1, for reasons 1 to 10. A reply
+				// without a reason shows no text.
+				if (windowNo != 255 && failedReason != 0)
 				{
 					MessageBox.Show(errorMessages[failedReason - 1, 0]);
 				}
