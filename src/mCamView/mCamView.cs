@@ -1651,21 +1651,21 @@ namespace mCamView
 		}
 
 		/// <summary>
-		/// Runs when a settings reply arrives; called from another thread, it re-invokes itself on the
-		/// control's UI thread before touching the form.
+		/// Runs when a settings reply arrives; called from another thread, it posts itself to the
+		/// control's UI thread before touching the form, so the caller is not held while the dialog is open.
 		/// </summary>
 		public void update3GPPSettingsForm(Control control_item, string camID, byte disabled_3gpp, int bandwidth_indx, byte auto_select_enabled, int frame_rate, int resolutionX, int resolutionY, byte mic_enabled)
 		{
 			if (control_item.InvokeRequired)
 			{
 				Control control=control_item;
-				// It's on a different thread, so use Invoke. 
+				// It's on a different thread, so use BeginInvoke. 
 				update3GPPSettingsFormDelegate d = new
 					update3GPPSettingsFormDelegate(update3GPPSettingsForm);
 
 				// You can pass all the arguments this way. 
 				Object[] scheduleList = { control_item, camID, disabled_3gpp, bandwidth_indx, auto_select_enabled, frame_rate, resolutionX, resolutionY, mic_enabled };
-				control.Invoke(d, scheduleList);
+				control.BeginInvoke(d, scheduleList);
 			}
 			else 
 			{
@@ -2536,8 +2536,9 @@ namespace mCamView
 				return false;
 			}
 			// UpdatingCamID was stored by doing_AutoSearchSearch, because this reply is matched to
-			// the last request rather than read from the packet.
-			update3GPPSettingsForm(this, UpdatingCamID, disabled3gpp, bandwidth, autoSelect, frameRate, resolutionX, resolutionY, micEnabled);
+			// the last request rather than read from the packet. The dialog is posted, so the receive
+			// thread goes on reading replies while it is open.
+			BeginInvoke(new update3GPPSettingsFormDelegate(update3GPPSettingsForm), new Object[] { this, UpdatingCamID, disabled3gpp, bandwidth, autoSelect, frameRate, resolutionX, resolutionY, micEnabled });
 			return true;
 		}
 
