@@ -384,17 +384,17 @@ namespace mCamView
 		#region  Structures
 
 		[StructLayout(LayoutKind.Sequential)]
-		private struct b
+		private struct in_addr
 		{
 			[MarshalAs(UnmanagedType.ByValArray, SizeConst=4)] public byte[] sin_addr;
 		}
 
 		[StructLayout(LayoutKind.Sequential)]
-		private struct c
+		private struct sockaddr_in
 		{
 			public short sin_family;
 			public ushort sin_port;
-			public b sin_addr;
+			public in_addr sin_addr;
 			[MarshalAs(UnmanagedType.ByValArray, SizeConst=8)] public byte[] sin_zero;
 		}   
 		#endregion
@@ -493,15 +493,15 @@ namespace mCamView
 
 		#region  Managed dll
 		[DllImport("wsock32.dll")]
-		private static extern int getsockname(IntPtr s, ref c name,
+		private static extern int getsockname(IntPtr s, ref sockaddr_in name,
 			ref int namelen);
 
 		[DllImport("wsock32.dll")]
-		private static extern int getpeername(IntPtr s, ref c name,
+		private static extern int getpeername(IntPtr s, ref sockaddr_in name,
 			ref int namelen);
 
 		[DllImport("ws2_32.dll")]
-		private static extern IntPtr inet_ntoa(b a);
+		private static extern IntPtr inet_ntoa(in_addr a);
 
 		[DllImport("ws2_32.dll")]
 		private static extern ushort ntohs(ushort netshort);
