@@ -423,8 +423,8 @@ namespace mCamView
 		/// </summary>
 		const int UDP_RECEIVE_BUFF_SIZE = 1554;
 
-		private ImageList processList;
-		private ImageList processArray;
+		private ImageList smallIconList;
+		private ImageList largeIconList;
 		private Xmlconfig xmlconfig;
 		private ConfigSetting selectedCamEntry;
 		private string camID;
@@ -454,7 +454,7 @@ namespace mCamView
 		/// <summary>
 		/// Seconds before a pending settings request is given up as failed.
 		/// </summary>
-		private readonly int ENABLE_INPUT_IN_TIMER_FOR_SEARCH_CAMID = 15;
+		private readonly int ENABLE_INPUT_IN_TIMER_FOR_SETTINGS = 15;
 		private Timer CameraIconTimer;
 		private DateTime diable_input_timer;
 		private DateTime waiting_timer;
@@ -465,16 +465,16 @@ namespace mCamView
 		private MainMenu mainMenu1;
 		private MenuItem optionsMenuItem;
 		private MenuItem addMenuItem;
-		private MenuItem viewMenuItem;
+		private MenuItem editMenuItem;
 		private MenuItem deleteMenuItem;
 		private MenuItem exitMenuItem;
 		private ListView mlistView;
-		private ContextMenu processMenu;
+		private ContextMenu itemContextMenu;
 		private MenuItem editContextMenuItem;
 		private MenuItem playContextMenuItem;
 		private MenuItem separatorMenuItem4;
 		private MenuItem deleteContextMenuItem;
-		private ContextMenu emptyProcessMenu;
+		private ContextMenu emptyContextMenu;
 		private MenuItem addContextMenuItem;
 		private MenuItem separatorMenuItem3;
 		private MenuItem viewIconsMenuItem;
@@ -826,8 +826,8 @@ namespace mCamView
 		private bool app_activated=false;
 		private bool state_is_failed=false;
 		private bool stream_is_playing=false;
-		private string camView_launch_method="0";
-		private DateTime camView_launch_method_time=DateTime.Now;
+		private string launching_camID="0";
+		private DateTime last_launch_time=DateTime.Now;
 
 		/// <summary>
 		/// Order matters. The helper is started on port 6037 before the listener binds 6038. The
@@ -854,16 +854,16 @@ namespace mCamView
 			loadGSScm();
 			startMainThread();
 
-			processList = new ImageList();
-			processList.ImageSize = new Size(16, 16);
-			processList.Images.Add(global::mCamView.Properties.Resources.mCamViewSmall);
+			smallIconList = new ImageList();
+			smallIconList.ImageSize = new Size(16, 16);
+			smallIconList.Images.Add(global::mCamView.Properties.Resources.mCamViewSmall);
 
-			processArray = new ImageList();
-			processArray.ImageSize = new Size(32, 32);
-			processArray.Images.Add(global::mCamView.Properties.Resources.mCamViewLarge);
+			largeIconList = new ImageList();
+			largeIconList.ImageSize = new Size(32, 32);
+			largeIconList.Images.Add(global::mCamView.Properties.Resources.mCamViewLarge);
 
-			mlistView.LargeImageList = processArray;
-			mlistView.SmallImageList = processList;
+			mlistView.LargeImageList = largeIconList;
+			mlistView.SmallImageList = smallIconList;
 			try
 			{
 				// The app works on a copy, mCamView.bkp.xml, and writes mCamView.xml only on save
@@ -1112,7 +1112,7 @@ namespace mCamView
 			this.mainMenu1 = new System.Windows.Forms.MainMenu();
 			this.optionsMenuItem = new System.Windows.Forms.MenuItem();
 			this.addMenuItem = new System.Windows.Forms.MenuItem();
-			this.viewMenuItem = new System.Windows.Forms.MenuItem();
+			this.editMenuItem = new System.Windows.Forms.MenuItem();
 			this.deleteMenuItem = new System.Windows.Forms.MenuItem();
 			this.separatorMenuItem1 = new System.Windows.Forms.MenuItem();
 			this.othersMenuItem = new System.Windows.Forms.MenuItem();
@@ -1121,12 +1121,12 @@ namespace mCamView
 			this.aboutMenuItem = new System.Windows.Forms.MenuItem();
 			this.exitMenuItem = new System.Windows.Forms.MenuItem();
 			this.mlistView = new System.Windows.Forms.ListView();
-			this.emptyProcessMenu = new System.Windows.Forms.ContextMenu();
+			this.emptyContextMenu = new System.Windows.Forms.ContextMenu();
 			this.addContextMenuItem = new System.Windows.Forms.MenuItem();
 			this.separatorMenuItem3 = new System.Windows.Forms.MenuItem();
 			this.viewIconsMenuItem = new System.Windows.Forms.MenuItem();
 			this.viewListMenuItem = new System.Windows.Forms.MenuItem();
-			this.processMenu = new System.Windows.Forms.ContextMenu();
+			this.itemContextMenu = new System.Windows.Forms.ContextMenu();
 			this.playContextMenuItem = new System.Windows.Forms.MenuItem();
 			this.separatorMenuItem4 = new System.Windows.Forms.MenuItem();
 			this.editContextMenuItem = new System.Windows.Forms.MenuItem();
@@ -1145,7 +1145,7 @@ namespace mCamView
 			// optionsMenuItem
 			// 
 			this.optionsMenuItem.MenuItems.Add(this.addMenuItem);
-			this.optionsMenuItem.MenuItems.Add(this.viewMenuItem);
+			this.optionsMenuItem.MenuItems.Add(this.editMenuItem);
 			this.optionsMenuItem.MenuItems.Add(this.deleteMenuItem);
 			this.optionsMenuItem.MenuItems.Add(this.separatorMenuItem1);
 			this.optionsMenuItem.MenuItems.Add(this.othersMenuItem);
@@ -1158,11 +1158,11 @@ namespace mCamView
 			this.addMenuItem.Text = "Add";
 			this.addMenuItem.Click += new System.EventHandler(this.InsertItemMenuItem_Click);
 			// 
-			// viewMenuItem
+			// editMenuItem
 			// 
-			this.viewMenuItem.Enabled = false;
-			this.viewMenuItem.Text = "Edit";
-			this.viewMenuItem.Click += new System.EventHandler(this.viewMenuItem_Click);
+			this.editMenuItem.Enabled = false;
+			this.editMenuItem.Text = "Edit";
+			this.editMenuItem.Click += new System.EventHandler(this.editMenuItem_Click);
 			// 
 			// deleteMenuItem
 			// 
@@ -1201,7 +1201,7 @@ namespace mCamView
 			// 
 			// mlistView
 			// 
-			this.mlistView.ContextMenu = this.emptyProcessMenu;
+			this.mlistView.ContextMenu = this.emptyContextMenu;
 			this.mlistView.Location = new System.Drawing.Point(0, 0);
 			this.mlistView.Name = "mlistView";
 			this.mlistView.Size = new System.Drawing.Size(240, 268);
@@ -1209,12 +1209,12 @@ namespace mCamView
 			this.mlistView.ItemActivate += new System.EventHandler(this.ItemActivate);
 			this.mlistView.SelectedIndexChanged += new System.EventHandler(this.mlistView_SelectedIndexChanged);
 			// 
-			// emptyProcessMenu
+			// emptyContextMenu
 			// 
-			this.emptyProcessMenu.MenuItems.Add(this.addContextMenuItem);
-			this.emptyProcessMenu.MenuItems.Add(this.separatorMenuItem3);
-			this.emptyProcessMenu.MenuItems.Add(this.viewIconsMenuItem);
-			this.emptyProcessMenu.MenuItems.Add(this.viewListMenuItem);
+			this.emptyContextMenu.MenuItems.Add(this.addContextMenuItem);
+			this.emptyContextMenu.MenuItems.Add(this.separatorMenuItem3);
+			this.emptyContextMenu.MenuItems.Add(this.viewIconsMenuItem);
+			this.emptyContextMenu.MenuItems.Add(this.viewListMenuItem);
 			// 
 			// addContextMenuItem
 			// 
@@ -1235,19 +1235,19 @@ namespace mCamView
 			this.viewListMenuItem.Text = "List";
 			this.viewListMenuItem.Click += new System.EventHandler(this.viewStyleMenuItem_Click);
 			// 
-			// processMenu
+			// itemContextMenu
 			// 
-			this.processMenu.MenuItems.Add(this.playContextMenuItem);
-			this.processMenu.MenuItems.Add(this.separatorMenuItem4);
-			this.processMenu.MenuItems.Add(this.editContextMenuItem);
-			this.processMenu.MenuItems.Add(this.videoSettingsMenuItem);
-			this.processMenu.MenuItems.Add(this.separatorMenuItem5);
-			this.processMenu.MenuItems.Add(this.deleteContextMenuItem);
+			this.itemContextMenu.MenuItems.Add(this.playContextMenuItem);
+			this.itemContextMenu.MenuItems.Add(this.separatorMenuItem4);
+			this.itemContextMenu.MenuItems.Add(this.editContextMenuItem);
+			this.itemContextMenu.MenuItems.Add(this.videoSettingsMenuItem);
+			this.itemContextMenu.MenuItems.Add(this.separatorMenuItem5);
+			this.itemContextMenu.MenuItems.Add(this.deleteContextMenuItem);
 			// 
 			// playContextMenuItem
 			// 
 			this.playContextMenuItem.Text = "Play";
-			this.playContextMenuItem.Click += new System.EventHandler(this.viewContextMenuItem_Click);
+			this.playContextMenuItem.Click += new System.EventHandler(this.playContextMenuItem_Click);
 			// 
 			// separatorMenuItem4
 			// 
@@ -1256,12 +1256,12 @@ namespace mCamView
 			// editContextMenuItem
 			// 
 			this.editContextMenuItem.Text = "ID / Password";
-			this.editContextMenuItem.Click += new System.EventHandler(this.viewMenuItem_Click);
+			this.editContextMenuItem.Click += new System.EventHandler(this.editMenuItem_Click);
 			// 
 			// videoSettingsMenuItem
 			// 
 			this.videoSettingsMenuItem.Text = "Video settings";
-			this.videoSettingsMenuItem.Click += new System.EventHandler(this.AutoSearchItem_Click);
+			this.videoSettingsMenuItem.Click += new System.EventHandler(this.videoSettingsMenuItem_Click);
 			// 
 			// separatorMenuItem5
 			// 
@@ -1321,11 +1321,11 @@ namespace mCamView
 					if(OneCamEntry.Children()[i].Name == "Item")
 					{
 						ConfigSetting child = OneCamEntry.Children()[i];
-						ListViewItem viewMenuItem = new ListViewItem();
+						ListViewItem listItem = new ListViewItem();
 
-						viewMenuItem.Tag = (object)child;
-						viewMenuItem.Text = child["CamName"].Value;
-						mlistView.Items.Add( viewMenuItem );
+						listItem.Tag = (object)child;
+						listItem.Text = child["CamName"].Value;
+						mlistView.Items.Add( listItem );
 						mlistView.Items[mlistView.Items.Count-1].ImageIndex = 0;
 					}
 				}
@@ -1387,15 +1387,15 @@ namespace mCamView
 		/// </summary>
 		private void ItemActivate(object sender, System.EventArgs e)
 		{
-			TimeSpan totalTime = (DateTime.Now).Subtract(camView_launch_method_time);
+			TimeSpan totalTime = (DateTime.Now).Subtract(last_launch_time);
 			if(totalTime.TotalSeconds < WAIT_SECONDS_INTERVAL_SINCE_LAST_LAUNCH_PLAYER)
 			{
 				return;
 			}
-			camView_launch_method_time=DateTime.Now;
+			last_launch_time=DateTime.Now;
 			PlayItem();
 		}
-		private void viewMenuItem_Click(object sender, System.EventArgs e)
+		private void editMenuItem_Click(object sender, System.EventArgs e)
 		{
 			// get the selected item.
 			ListView.SelectedIndexCollection selItems = mlistView.SelectedIndices;
@@ -1495,7 +1495,7 @@ namespace mCamView
 			ListView.SelectedIndexCollection selItems = mlistView.SelectedIndices;
 			if(selItems.Count > 0)
 			{
-				mlistView.ContextMenu = processMenu;
+				mlistView.ContextMenu = itemContextMenu;
 				foreach (int i in selItems)
 				{
 					// get the cursor from the row
@@ -1503,20 +1503,20 @@ namespace mCamView
 					break;
 				}
 
-				viewMenuItem.Enabled = true;
+				editMenuItem.Enabled = true;
 				deleteMenuItem.Enabled = true;
 
 			}
 			else
 			{
-				mlistView.ContextMenu = emptyProcessMenu;
+				mlistView.ContextMenu = emptyContextMenu;
 				selectedCamEntry = null;
-				viewMenuItem.Enabled = false;
+				editMenuItem.Enabled = false;
 				deleteMenuItem.Enabled = false;
 			}
 		}
 
-		private void viewContextMenuItem_Click(object sender, System.EventArgs e)
+		private void playContextMenuItem_Click(object sender, System.EventArgs e)
 		{
 			// get the selected item.
 			PlayItem();
@@ -1609,12 +1609,12 @@ namespace mCamView
 			// request is sent and are checked by Process_state_is_in_process_Timer_Tick.
 			foreach (int i in selItems)
 			{
-				ConfigSetting processMenu = (ConfigSetting)mlistView.Items[i].Tag;
-				camID = processMenu["CamID"].Value;
-				camPassword = processMenu["Password"].Value;
-				camView_launch_method = processMenu["CamID"].Value;
+				ConfigSetting camEntry = (ConfigSetting)mlistView.Items[i].Tag;
+				camID = camEntry["CamID"].Value;
+				camPassword = camEntry["Password"].Value;
+				launching_camID = camEntry["CamID"].Value;
 				CameraIconTimer.Enabled = true;
-				send_Play_Request(camView_launch_method, processMenu["Password"].Value);
+				send_Play_Request(launching_camID, camEntry["Password"].Value);
 				waiting_timer=DateTime.Now.AddSeconds(3);
 				diable_input_timer=DateTime.Now.AddSeconds(ENABLE_INPUT_IN_TIMER);
 				break; // only first selected items
@@ -1626,16 +1626,16 @@ namespace mCamView
 			ExitMenuItem_Click(null,null);
 		}
 
-		private void AutoSearchItem_Click(object sender, System.EventArgs e)
+		private void videoSettingsMenuItem_Click(object sender, System.EventArgs e)
 		{
 			ListView.SelectedIndexCollection selItems = mlistView.SelectedIndices;
 			try
 			{
 				foreach (int i in selItems)
 				{
-					ConfigSetting processMenu = (ConfigSetting)mlistView.Items[i].Tag;
+					ConfigSetting camEntry = (ConfigSetting)mlistView.Items[i].Tag;
 
-					doing_AutoSearchSearch(processMenu["CamID"].Value);
+					Get3GPPSettings(camEntry["CamID"].Value);
 					break;
 				}
 			}
@@ -2025,7 +2025,7 @@ namespace mCamView
 		/// The CamID must be exactly 9 characters, because the request always encodes it as 9 + 1
 		/// bytes. Settings requests use window number 2, while play and motor requests use 0.
 		/// </summary>
-		private void doing_AutoSearchSearch(string camID)
+		private void Get3GPPSettings(string camID)
 		{
 			if(camID.Length != 9)
 			{
@@ -2058,7 +2058,7 @@ namespace mCamView
 			// Setting Enabled false then true restarts the one-second timer from now.
 			CameraIconTimer.Enabled = false;
 			CameraIconTimer.Enabled = true;
-			diable_input_timer=DateTime.Now.AddSeconds(ENABLE_INPUT_IN_TIMER_FOR_SEARCH_CAMID);
+			diable_input_timer=DateTime.Now.AddSeconds(ENABLE_INPUT_IN_TIMER_FOR_SETTINGS);
 		}
 		
 		/// <summary>
@@ -2206,7 +2206,7 @@ namespace mCamView
 		{
 			if(checkLaunchInterval)
 			{
-				TimeSpan totalTime = DateTime.Now.Subtract(camView_launch_method_time);
+				TimeSpan totalTime = DateTime.Now.Subtract(last_launch_time);
 				if(totalTime.TotalSeconds < WAIT_SECONDS_INTERVAL_SINCE_LAST_LAUNCH_PLAYER)
 				{
 					return;
@@ -2535,7 +2535,7 @@ namespace mCamView
 				}
 				return false;
 			}
-			// UpdatingCamID was stored by doing_AutoSearchSearch, because this reply is matched to
+			// UpdatingCamID was stored by Get3GPPSettings, because this reply is matched to
 			// the last request rather than read from the packet. The dialog is posted, so the receive
 			// thread goes on reading replies while it is open.
 			BeginInvoke(new update3GPPSettingsFormDelegate(update3GPPSettingsForm), new Object[] { this, UpdatingCamID, disabled3gpp, bandwidth, autoSelect, frameRate, resolutionX, resolutionY, micEnabled });
@@ -2591,13 +2591,13 @@ namespace mCamView
 			}
 			// On failure the reply is ignored, and the UI stays locked for the pending attempt,
 			// unless its CamID matches the one being launched, equals "001001001", or the reason
-			// is 9 or 10. camView_launch_method is reset to "0" so a later stray reply cannot
+			// is 9 or 10. launching_camID is reset to "0" so a later stray reply cannot
 			// match.
 			if (windowNo == 255 || responseCode == 255 || responseCode == 1)
 			{
-				if (10 != failedReason && 9 != failedReason && !camView_launch_method.Equals(replyCamID) && !replyCamID.Equals("001001001"))
+				if (10 != failedReason && 9 != failedReason && !launching_camID.Equals(replyCamID) && !replyCamID.Equals("001001001"))
 				{
-					camView_launch_method = "0";
+					launching_camID = "0";
 					return false;
 				}
 				// errorMessages is indexed by failedReason - 1, for reasons 1 to 10. A reply
@@ -2619,7 +2619,7 @@ namespace mCamView
 			state_is_in_process = true;
 			process_time = DateTime.Now.AddSeconds(10);
 			stateMutex.ReleaseMutex();
-			camView_launch_method = "0";
+			launching_camID = "0";
 
 			// The stream URL is built from camID and camPassword as saved by PlayItem, not from
 			// the reply.
