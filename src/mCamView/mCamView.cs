@@ -456,7 +456,7 @@ namespace mCamView
 		/// </summary>
 		private readonly int ENABLE_INPUT_IN_TIMER_FOR_SETTINGS = 15;
 		private Timer CameraIconTimer;
-		private DateTime diable_input_timer;
+		private DateTime disable_input_timer;
 		private DateTime waiting_timer;
 		private bool state_is_discontinuous;
 		private string UpdatingCamID = "";
@@ -581,7 +581,7 @@ namespace mCamView
 		/// Always returns false and sends nothing; it exists only so callers with this signature
 		/// still compile.
 		/// </summary>
-		public bool SendDataAndWaitForResponceThruUdp(string serverName, string whatEver,
+		public bool SendDataAndWaitForResponseThruUdp(string serverName, string whatEver,
 			byte [] DataToBeSent, int DataToBeSentLength,
 			int PortRemote, int TimeOutArgument,
 			byte window_no, GSS_MSG_TYPE_E txOP, string camID)
@@ -589,7 +589,7 @@ namespace mCamView
 			return false;
 		}
 
-		private void ParseRcvdDtaFromHlpr(byte [] DataReceived)
+		private void ParseReceivedDataFromHelper(byte [] DataReceived)
 		{
 			GCHandle var=GCHandle.Alloc(DataReceived, GCHandleType.Pinned);
 			mCamviewInternalMessagePacket TmPacket= (mCamviewInternalMessagePacket) Marshal.PtrToStructure(var.AddrOfPinnedObject(),typeof(mCamviewInternalMessagePacket));
@@ -637,7 +637,7 @@ namespace mCamView
         /// </summary>
         public void SynAckP2pc()
         {
-            System.Net.IPEndPoint gsscServerIpEnd = new System.Net.IPEndPoint(System.Net.IPAddress.Loopback, mCamviewInternalMessagePacket.Metatdata_Port_Static);
+            System.Net.IPEndPoint gsscServerIpEnd = new System.Net.IPEndPoint(System.Net.IPAddress.Loopback, mCamviewInternalMessagePacket.Metadata_Port_Static);
 
             gssc_ep = gsscServerIpEnd;
             try
@@ -822,7 +822,7 @@ namespace mCamView
 			}
 		}
 
-		private IntPtr ForgroundWindowHndl=System.IntPtr.Zero;
+		private IntPtr ForegroundWindowHandle=System.IntPtr.Zero;
 		private bool app_activated=false;
 		private bool state_is_failed=false;
 		private bool stream_is_playing=false;
@@ -909,8 +909,8 @@ namespace mCamView
 			// style is left as designed.
 			if(xmlconfig != null)
 			{
-				string viewSyle = xmlconfig.Settings["mCamView"]["ViewStyle"].Value;
-				if(viewSyle.Equals("large") == true)
+				string viewStyle = xmlconfig.Settings["mCamView"]["ViewStyle"].Value;
+				if(viewStyle.Equals("large") == true)
 				{
 					mlistView.View = View.LargeIcon;
 					viewIconsMenuItem.Enabled = false;
@@ -981,7 +981,7 @@ namespace mCamView
 		/// </summary>
 		private int OnHookEvent(HookEventArgs e, KeyBoardInfo keyInfoData)
 		{
-			if(this.TopForgroundWindowIsPlay()==false)
+			if(this.TopForegroundWindowIsPlayer()==false)
 			{
 				return 153;
 			}
@@ -1042,7 +1042,7 @@ namespace mCamView
 		/// The first foreground window whose title contains "player" (any case) is cached by
 		/// handle. After that, only that exact handle counts, until PlayItem clears the cache.
 		/// </summary>
-		private bool TopForgroundWindowIsPlay()
+		private bool TopForegroundWindowIsPlayer()
 		{
 			const int nChars = 256;
 			StringBuilder Buff = new StringBuilder(nChars);
@@ -1050,16 +1050,16 @@ namespace mCamView
 
 			if (GetWindowText(handle, Buff, nChars) > 0)
 			{
-				if(IntPtr.Zero == ForgroundWindowHndl)
+				if(IntPtr.Zero == ForegroundWindowHandle)
 				{
-					string iitle=Buff.ToString();
+					string title=Buff.ToString();
 					bool retry=true;
-					int pos=iitle.IndexOf("player", StringComparison.CurrentCultureIgnoreCase);
+					int pos=title.IndexOf("player", StringComparison.CurrentCultureIgnoreCase);
 					while(true)
 					{
 						if(pos>=0) // found
 						{
-							ForgroundWindowHndl=handle;
+							ForegroundWindowHandle=handle;
 							return true;
 						}
 						else
@@ -1069,11 +1069,11 @@ namespace mCamView
 								break;
 							}
 							retry=false;
-							pos=iitle.IndexOf("ｦ・y");
+							pos=title.IndexOf("ｦ・y");
 						}
 					}
 				}
-				else if(ForgroundWindowHndl==handle)
+				else if(ForegroundWindowHandle==handle)
 				{
 					return true;
 				}
@@ -1293,7 +1293,7 @@ namespace mCamView
 			this.Menu = this.mainMenu1;
 			this.Name = "mCamView";
 			this.Text = "mCamView";
-			this.Closing += new System.ComponentModel.CancelEventHandler(this.mCamViewCloseing);
+			this.Closing += new System.ComponentModel.CancelEventHandler(this.mCamViewClosing);
 			this.ResumeLayout(false);
 		}
 
@@ -1539,8 +1539,8 @@ namespace mCamView
 		/// </summary>
 		private void Process_state_is_in_process_Timer_Tick(object sender, System.EventArgs e)
 		{
-			DateTime acutalTime=DateTime.Now;
-			if(acutalTime.CompareTo(waiting_timer) > 0)
+			DateTime actualTime=DateTime.Now;
+			if(actualTime.CompareTo(waiting_timer) > 0)
 			{	// Wait about 3 seconds.
 				if(System.Windows.Forms.Cursor.Current == System.Windows.Forms.Cursors.WaitCursor && state_is_discontinuous == true)
 				{
@@ -1553,7 +1553,7 @@ namespace mCamView
 					return;
 				}
 			}
-			if(System.DateTime.Now.CompareTo(diable_input_timer) > 0)
+			if(System.DateTime.Now.CompareTo(disable_input_timer) > 0)
 			{
 				System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.Default;
 				System.Windows.Forms.Cursor.Hide();
@@ -1583,7 +1583,7 @@ namespace mCamView
 			}
 			// Asks the helper to stop any current stream first. This is skipped within 2.5 s of
 			// the last launch, so a just-started player is not cut off.
-			stop_mjpeg_(true);
+			stop_mjpeg(true);
 			System.Windows.Forms.Cursor.Current = System.Windows.Forms.Cursors.WaitCursor;
 			System.Windows.Forms.Cursor.Show();
 			state_is_failed = true;
@@ -1591,8 +1591,8 @@ namespace mCamView
 			state_is_in_process = true;
 			mlistView.ItemActivate -= new EventHandler(ItemActivate);
 			stateMutex.ReleaseMutex();
-			// Forget the cached player window so TopForgroundWindowIsPlay finds the new player.
-			ForgroundWindowHndl=System.IntPtr.Zero;
+			// Forget the cached player window so TopForegroundWindowIsPlayer finds the new player.
+			ForegroundWindowHandle=System.IntPtr.Zero;
 			if(CameraIconTimer != null )
 			{
 				CameraIconTimer.Enabled = false;
@@ -1616,12 +1616,12 @@ namespace mCamView
 				CameraIconTimer.Enabled = true;
 				send_Play_Request(launching_camID, camEntry["Password"].Value);
 				waiting_timer=DateTime.Now.AddSeconds(3);
-				diable_input_timer=DateTime.Now.AddSeconds(ENABLE_INPUT_IN_TIMER);
+				disable_input_timer=DateTime.Now.AddSeconds(ENABLE_INPUT_IN_TIMER);
 				break; // only first selected items
 			}
 		}
 
-		private void mCamViewCloseing(object sender, System.ComponentModel.CancelEventArgs e)
+		private void mCamViewClosing(object sender, System.ComponentModel.CancelEventArgs e)
 		{
 			ExitMenuItem_Click(null,null);
 		}
@@ -2013,11 +2013,11 @@ namespace mCamView
 			TmPacket=null;
 		}
 
-		public void MotroPatrolControlRequest(int playerID, GSS_MSG_TYPE_E msgType, PATROL_CMD_E command)
+		public void MotorPatrolControlRequest(int playerID, GSS_MSG_TYPE_E msgType, PATROL_CMD_E command)
 		{
 		}
 
-		public void MotroPatrolControlRequest(int playerID, GSS_MSG_TYPE_E msgType, PATROL_CMD_E command, byte pos, int dwelling_time)
+		public void MotorPatrolControlRequest(int playerID, GSS_MSG_TYPE_E msgType, PATROL_CMD_E command, byte pos, int dwelling_time)
 		{
 		}
 
@@ -2058,7 +2058,7 @@ namespace mCamView
 			// Setting Enabled false then true restarts the one-second timer from now.
 			CameraIconTimer.Enabled = false;
 			CameraIconTimer.Enabled = true;
-			diable_input_timer=DateTime.Now.AddSeconds(ENABLE_INPUT_IN_TIMER_FOR_SETTINGS);
+			disable_input_timer=DateTime.Now.AddSeconds(ENABLE_INPUT_IN_TIMER_FOR_SETTINGS);
 		}
 		
 		/// <summary>
@@ -2202,7 +2202,7 @@ namespace mCamView
 		/// With checkLaunchInterval true, no stop is sent within 2.5 s of the last launch. The
 		/// failure path in ParsePlayReply passes false so the stop always goes out.
 		/// </summary>
-		private void stop_mjpeg_(bool checkLaunchInterval)
+		private void stop_mjpeg(bool checkLaunchInterval)
 		{
 			if(checkLaunchInterval)
 			{
@@ -2657,7 +2657,7 @@ namespace mCamView
 						}
 					}
 				}
-				stop_mjpeg_(false);
+				stop_mjpeg(false);
 				stream_is_playing = false;
 				MessageBox.Show("Streaming player not found!");
 				return false;

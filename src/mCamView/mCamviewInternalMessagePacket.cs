@@ -12,7 +12,7 @@ namespace mCamView
 		/// <summary>
 		/// The helper's port, where SynAckP2pc and every later SendPacket go.
 		/// </summary>
-		public static int Metatdata_Port_Static = mCamView.P2PC_LISTEN_PORT;
+		public static int Metadata_Port_Static = mCamView.P2PC_LISTEN_PORT;
 
 		public byte Version = (byte)1;
 		public byte MessageType;
