@@ -200,7 +200,7 @@ namespace mCamView
 			{
 				camEntry = xmlconfig.Settings["mCamView"].AddChild("Item");
 				item = new ListViewItem();
-				item.Tag = (object)camEntry;
+				item.Tag = camEntry;
 				camListView.Items.Add(item);
 				item.ImageIndex = 0;
 			}
@@ -208,7 +208,7 @@ namespace mCamView
 			{
 				foreach(ListViewItem listItem in camListView.Items)
 				{
-					if(listItem.Tag == (object)camEntry)
+					if(listItem.Tag == camEntry)
 					{
 						item = listItem;
 					}

@@ -25,7 +25,7 @@ namespace mCamView
 		/// <summary>
 		/// The helper (Gsscm) uses 6037; this viewer listens on the next port, 6038.
 		/// </summary>
-		public const ushort LISTEN_PORT_FOR_P2PC = (ushort)(P2PC_LISTEN_PORT + 1);
+		public const ushort LISTEN_PORT_FOR_P2PC = P2PC_LISTEN_PORT + 1;
 		public ushort PortCamViewListening = LISTEN_PORT_FOR_P2PC;		// P2Pc port
 
 		/// <summary>
@@ -531,21 +531,17 @@ namespace mCamView
 		/// </summary>
 		public void StartReceiveFrom()
 		{
-			int snPortNum = LISTEN_PORT_FOR_P2PC;
-
-			string tessString = "";
 			try
 			{
 				listenSocket = new System.Net.Sockets.Socket(System.Net.Sockets.AddressFamily.InterNetwork,
 					System.Net.Sockets.SocketType.Dgram, System.Net.Sockets.ProtocolType.Udp);
 
-				System.Net.IPEndPoint myIPEndPoint = new System.Net.IPEndPoint(System.Net.IPAddress.Loopback, snPortNum);
-				listenSocket.Bind((System.Net.EndPoint)myIPEndPoint);	// Be bound
+				System.Net.IPEndPoint myIPEndPoint = new System.Net.IPEndPoint(System.Net.IPAddress.Loopback, LISTEN_PORT_FOR_P2PC);
+				listenSocket.Bind(myIPEndPoint);	// Be bound
 				
 				Byte[] udpReceiveBuffer = new Byte[UDP_RECEIVE_BUFF_SIZE];
 
-				System.Net.IPEndPoint ipep = new System.Net.IPEndPoint(System.Net.IPAddress.Loopback, snPortNum);
-				System.Net.EndPoint senderep = (System.Net.EndPoint)ipep;			//for Client
+				System.Net.EndPoint senderep = new System.Net.IPEndPoint(System.Net.IPAddress.Loopback, LISTEN_PORT_FOR_P2PC);			//for Client
 
 				while(true)
 				{
@@ -565,13 +561,11 @@ namespace mCamView
 			}
 			catch (System.Net.Sockets.SocketException socketerr) 
 			{
-				tessString = string.Format("socket err = {0}", socketerr.ToString());
-				Log2File(tessString);
+				Log2File(string.Format("socket err = {0}", socketerr.ToString()));
 			}
 			catch (System.Exception err)
 			{
-				tessString = string.Format("Exception err = {0}", err.ToString());
-				Log2File(tessString);
+				Log2File(string.Format("Exception err = {0}", err.ToString()));
 			}
 		}
 
@@ -637,33 +631,25 @@ namespace mCamView
         /// </summary>
         public void SynAckP2pc()
         {
-            System.Net.IPEndPoint gsscServerIpEnd = new System.Net.IPEndPoint(System.Net.IPAddress.Loopback, mCamviewInternalMessagePacket.Metadata_Port_Static);
-
-            gssc_ep = gsscServerIpEnd;
+            gssc_ep = new System.Net.IPEndPoint(System.Net.IPAddress.Loopback, mCamviewInternalMessagePacket.Metadata_Port_Static);
             try
             {
                 mCamviewInternalMessageVariableInsidePacket var = new mCamviewInternalMessageVariableInsidePacket();
                 var.Type = (byte)Variable.VAR_PORT_NO; 
-                var.Length = (byte) sizeof(ushort); 
+                var.Length = sizeof(ushort); 
                 byte[] p2pcPort = BitConverter.GetBytes(PortCamViewListening);
                 foreach (byte tmpByteForPort in p2pcPort)
                 {
                     var.Value.Add(tmpByteForPort);
                 }
-                {
-                    mCamviewInternalMessagePacket TmPacket = new mCamviewInternalMessagePacket();
-                    {
-                        ushort lenTotal = (ushort) 8;
-
-                        TmPacket.Version = (byte)1;
-                        TmPacket.MessageType = (byte)GSS_MSG_TYPE_E.GSS_MSG_SYN_REQ;
-                        TmPacket.LengthTotal = lenTotal;
-                        TmPacket.VariableList.Add(var);
-                        SendPacket(TmPacket);
-                        var = null;
-                        TmPacket = null;
-                    }
-                }
+                mCamviewInternalMessagePacket TmPacket = new mCamviewInternalMessagePacket();
+                TmPacket.Version = 1;
+                TmPacket.MessageType = (byte)GSS_MSG_TYPE_E.GSS_MSG_SYN_REQ;
+                TmPacket.LengthTotal = 8;
+                TmPacket.VariableList.Add(var);
+                SendPacket(TmPacket);
+                var = null;
+                TmPacket = null;
             }
             catch
             {
@@ -703,10 +689,7 @@ namespace mCamView
 		/// </summary>
 		public void SendPacket(Object CamviewInternalMessagePacketInstance)
 		{
-			mCamviewInternalMessagePacket CamviewInternalMessagePacketIncoming=
-				(mCamviewInternalMessagePacket)CamviewInternalMessagePacketInstance;
-
-			mCamviewInternalMessagePacket TmPacket=CamviewInternalMessagePacketIncoming;
+			mCamviewInternalMessagePacket TmPacket=(mCamviewInternalMessagePacket)CamviewInternalMessagePacketInstance;
 
 			byte[] data=null;
 			string tmpCamID = "";	// ID of IPCam
@@ -717,7 +700,7 @@ namespace mCamView
 
 			byte[] len = new byte[2];
 			byte[] ver = new byte[1];
-			ver[0] = (byte)1;
+			ver[0] = 1;
 			byte[] cmd = new byte[1];
 			cmd[0] = TmPacket.MessageType;
 			GSS_MSG_TYPE_E txOP = (GSS_MSG_TYPE_E)TmPacket.MessageType;
@@ -1323,7 +1306,7 @@ namespace mCamView
 						ConfigSetting child = OneCamEntry.Children()[i];
 						ListViewItem listItem = new ListViewItem();
 
-						listItem.Tag = (object)child;
+						listItem.Tag = child;
 						listItem.Text = child["CamName"].Value;
 						mlistView.Items.Add( listItem );
 						mlistView.Items[mlistView.Items.Count-1].ImageIndex = 0;
@@ -1658,14 +1641,13 @@ namespace mCamView
 		{
 			if (control_item.InvokeRequired)
 			{
-				Control control=control_item;
 				// It's on a different thread, so use BeginInvoke. 
 				update3GPPSettingsFormDelegate d = new
 					update3GPPSettingsFormDelegate(update3GPPSettingsForm);
 
 				// You can pass all the arguments this way. 
-				Object[] scheduleList = { control_item, camID, disabled_3gpp, bandwidth_indx, auto_select_enabled, frame_rate, resolutionX, resolutionY, mic_enabled };
-				control.BeginInvoke(d, scheduleList);
+				Object[] arguments = { control_item, camID, disabled_3gpp, bandwidth_indx, auto_select_enabled, frame_rate, resolutionX, resolutionY, mic_enabled };
+				control_item.BeginInvoke(d, arguments);
 			}
 			else 
 			{
@@ -1785,7 +1767,7 @@ namespace mCamView
 				}
 
 				// microphone listen
-				if(((byte)255 == mic_enabled) && my3gppSettingsForm.vs316_model && (my3gppSettingsForm.video_system != 0))
+				if((255 == mic_enabled) && my3gppSettingsForm.vs316_model && (my3gppSettingsForm.video_system != 0))
 				{
 					my3gppSettingsForm.mic_visible = false;
 					my3gppSettingsForm._3gpp_mic_comboBox.Visible = false;
@@ -1846,9 +1828,9 @@ namespace mCamView
 			Microsoft.Win32.RegistryKey key=Microsoft.Win32.Registry.CurrentUser.OpenSubKey("Software\\Philips\\Platform4PocketPlayer", true);
 			if(key!=null)
 			{
-				key.SetValue("NetworkBufferSize", (int)5);
-				key.SetValue("NetworkTimeOutData", (int)8);
-				key.SetValue("NetworkTimeOutConnection", (int)5);
+				key.SetValue("NetworkBufferSize", 5);
+				key.SetValue("NetworkTimeOutData", 8);
+				key.SetValue("NetworkTimeOutConnection", 5);
 				key.Close();
 			}
 		}
@@ -1944,7 +1926,7 @@ namespace mCamView
 			{
 				var.Value.Add((byte)value[index]);
 			}
-			var.Value.Add((byte)0);	// null terminated
+			var.Value.Add(0);	// null terminated
 			return var;
 		}
 
@@ -1961,7 +1943,7 @@ namespace mCamView
 			{
 				var.Value.Add(theByte);
 			}
-			var.Value.Add((byte)0);
+			var.Value.Add(0);
 			return var;
 		}
 
@@ -2041,10 +2023,10 @@ namespace mCamView
 			mCamviewInternalMessagePacket TmPacket=new mCamviewInternalMessagePacket();
 			ushort lenTotal = 2;
 			TmPacket.MessageType = (byte)GSS_MSG_TYPE_E.GSS_MSG_GET_3GPP_SETTINGS_REQ;	// 49
-			TmPacket.VariableList.Add(CreateVariable(Variable.VAR_WINDOW_NO, TypeVTL.unsigned_char, sizeof(byte), (uint)SETTINGS_WINDOW_NO));
-			lenTotal += (ushort)(4);	//3 + sizeof(byte)
+			TmPacket.VariableList.Add(CreateVariable(Variable.VAR_WINDOW_NO, TypeVTL.unsigned_char, sizeof(byte), SETTINGS_WINDOW_NO));
+			lenTotal += 4;	//3 + sizeof(byte)
 			TmPacket.VariableList.Add(CreateVariable(Variable.VAR_IPC_ID, TypeVTL.string_, 9+1, camID));
-			lenTotal += (ushort)(3 + 9+1);
+			lenTotal += 3 + 9+1;
 			TmPacket.LengthTotal = lenTotal;
 			SendPacket(TmPacket);
 			TmPacket=null;
@@ -2078,20 +2060,20 @@ namespace mCamView
 			ushort lenTotal = 2;
 			TmPacket.MessageType = (byte)GSS_MSG_TYPE_E.GSS_MSG_SET_3GPP_SETTINGS_REQ;	// 51
 			
-			TmPacket.VariableList.Add(CreateVariable(Variable.VAR_WINDOW_NO, TypeVTL.unsigned_char, sizeof(byte), (uint)SETTINGS_WINDOW_NO));
-			lenTotal += (ushort)(4);	//3 + sizeof(byte)
+			TmPacket.VariableList.Add(CreateVariable(Variable.VAR_WINDOW_NO, TypeVTL.unsigned_char, sizeof(byte), SETTINGS_WINDOW_NO));
+			lenTotal += 4;	//3 + sizeof(byte)
 			TmPacket.VariableList.Add(CreateVariable(Variable.VAR_IPC_ID, TypeVTL.string_, 9+1, camID));
-			lenTotal += (ushort)(3 + 9+1);
+			lenTotal += 3 + 9+1;
 			TmPacket.VariableList.Add(CreateVariable(Variable.VAR_ADMIN_ACCOUNT, TypeVTL.string_, username.Length + 1, username));
 			lenTotal += (ushort)(3 + username.Length + 1);
 			TmPacket.VariableList.Add(CreateVariable(Variable.VAR_ADMIN_PASSWD, TypeVTL.string_, password.Length + 1, password));
 			lenTotal += (ushort)(3 + password.Length + 1);
-			TmPacket.VariableList.Add(CreateVariable(Variable.VAR_TGPP_DISABLE, TypeVTL.unsigned_char, sizeof(byte), (uint)disable_3gpp));
-			lenTotal += (ushort)(4);	//3 + sizeof(byte)
-			TmPacket.VariableList.Add(CreateVariable(Variable.VAR_BIT_RATE, TypeVTL.unsigned_char, sizeof(byte), (uint)bandwidth_indx));
-			lenTotal += (ushort)(4);	//3 + sizeof(byte)
-			TmPacket.VariableList.Add(CreateVariable(Variable.VAR_AUTO_SELECT, TypeVTL.unsigned_char, sizeof(byte), (uint)auto_select_enable));
-			lenTotal += (ushort)(4);	//3 + sizeof(byte)
+			TmPacket.VariableList.Add(CreateVariable(Variable.VAR_TGPP_DISABLE, TypeVTL.unsigned_char, sizeof(byte), disable_3gpp));
+			lenTotal += 4;	//3 + sizeof(byte)
+			TmPacket.VariableList.Add(CreateVariable(Variable.VAR_BIT_RATE, TypeVTL.unsigned_char, sizeof(byte), bandwidth_indx));
+			lenTotal += 4;	//3 + sizeof(byte)
+			TmPacket.VariableList.Add(CreateVariable(Variable.VAR_AUTO_SELECT, TypeVTL.unsigned_char, sizeof(byte), auto_select_enable));
+			lenTotal += 4;	//3 + sizeof(byte)
 
 			uint tmpResolutionX = 320;
 			uint tmpResolutionY = 240;
@@ -2139,9 +2121,9 @@ namespace mCamView
 					break;
 			}
 			TmPacket.VariableList.Add(CreateVariable(Variable.VAR_RESOLUTION_X, TypeVTL.unsigned_short, sizeof(ushort), tmpResolutionX));
-			lenTotal += (ushort)(5);	//3 + sizeof(short)
+			lenTotal += 5;	//3 + sizeof(short)
 			TmPacket.VariableList.Add(CreateVariable(Variable.VAR_RESOLUTION_Y, TypeVTL.unsigned_short, sizeof(ushort), tmpResolutionY));
-			lenTotal += (ushort)(5);	//3 + sizeof(short)
+			lenTotal += 5;	//3 + sizeof(short)
 			// Converts the frame-rate index back to a rate. Indices 0-3 give 1-4 fps; from 4 up, 5
 			// fps per step. Example: 4 gives 5, 5 gives 10, 6 gives 15. This is the inverse of the
 			// mapping in update3GPPSettingsForm.
@@ -2153,10 +2135,10 @@ namespace mCamView
 			{
 				tmpFrameRate = (byte)((frame_rate_indx - 4) * 5 + 5);
 			}
-			TmPacket.VariableList.Add(CreateVariable(Variable.VAR_QUALITY, TypeVTL.unsigned_char, sizeof(byte), (uint)tmpFrameRate));
-			lenTotal += (ushort)(4);	//3 + sizeof(byte)
-			TmPacket.VariableList.Add(CreateVariable(Variable.VAR_MIC_ENABLE, TypeVTL.unsigned_char, sizeof(byte), (uint)mic_enable));
-			lenTotal += (ushort)(4);	//3 + sizeof(byte)
+			TmPacket.VariableList.Add(CreateVariable(Variable.VAR_QUALITY, TypeVTL.unsigned_char, sizeof(byte), tmpFrameRate));
+			lenTotal += 4;	//3 + sizeof(byte)
+			TmPacket.VariableList.Add(CreateVariable(Variable.VAR_MIC_ENABLE, TypeVTL.unsigned_char, sizeof(byte), mic_enable));
+			lenTotal += 4;	//3 + sizeof(byte)
 
 			TmPacket.LengthTotal = lenTotal;
 			SendPacket(TmPacket);
@@ -2169,9 +2151,9 @@ namespace mCamView
 			ushort lenTotal = 2;
 			TmPacket.MessageType = (byte)GSS_MSG_TYPE_E.GSS_MSG_GET_IP_ADDR_INFO;	// 194
 			TmPacket.VariableList.Add(CreateVariable(Variable.VAR_WINDOW_NO, TypeVTL.unsigned_char, sizeof(byte), 0u));
-			lenTotal += (ushort)(4);	//3 + sizeof(byte)
+			lenTotal += 4;	//3 + sizeof(byte)
 			TmPacket.VariableList.Add(CreateVariable(Variable.VAR_END, TypeVTL.unsigned_char, sizeof(byte), 0u));
-			lenTotal += (ushort)(4);	//3 + sizeof(byte)
+			lenTotal += 4;	//3 + sizeof(byte)
 			TmPacket.LengthTotal = lenTotal;
 			SendPacket(TmPacket);
 			TmPacket=null;
@@ -2187,9 +2169,9 @@ namespace mCamView
 			ushort lenTotal = 2;
 			TmPacket.MessageType = (byte)GSS_MSG_TYPE_E.GSS_MSG_PLAY_REQ;	// 3
 			TmPacket.VariableList.Add(CreateVariable(Variable.VAR_WINDOW_NO, TypeVTL.unsigned_char, sizeof(byte), 0u));
-			lenTotal += (ushort)(4);	//3 + sizeof(byte)
+			lenTotal += 4;	//3 + sizeof(byte)
 			TmPacket.VariableList.Add(CreateVariable(Variable.VAR_IPC_ID, TypeVTL.string_, 9+1, camID));
-			lenTotal += (ushort)(3 + 9+1);
+			lenTotal += 3 + 9+1;
 			TmPacket.VariableList.Add(CreateVariable(Variable.VAR_IPC_PASSWD, TypeVTL.string_, ipcamPassword.Length + 1, ipcamPassword));
 			lenTotal += (ushort)(3 + ipcamPassword.Length + 1);
 			TmPacket.LengthTotal = lenTotal;
@@ -2229,11 +2211,11 @@ namespace mCamView
 			ushort lenTotal = 2;
 			TmPacket.MessageType = (byte)GSS_MSG_TYPE_E.GSS_MSG_MOTOR_MOVING_CONTROL_REQ;	// 32
 			TmPacket.VariableList.Add(CreateVariable(Variable.VAR_WINDOW_NO, TypeVTL.unsigned_char, sizeof(byte), 0u));
-			lenTotal += (ushort)(4);	//3 + sizeof(byte)
-			TmPacket.VariableList.Add(CreateVariable(Variable.VAR_MOVING_SPEED, TypeVTL.unsigned_char, sizeof(byte), (uint)pace));
-			lenTotal += (ushort)(4);	//3 + sizeof(byte)
-			TmPacket.VariableList.Add(CreateVariable(Variable.VAR_MOVING_DIRECTION, TypeVTL.unsigned_char, sizeof(byte), (uint)moving_direction));
-			lenTotal += (ushort)(4);	//3 + sizeof(byte)
+			lenTotal += 4;	//3 + sizeof(byte)
+			TmPacket.VariableList.Add(CreateVariable(Variable.VAR_MOVING_SPEED, TypeVTL.unsigned_char, sizeof(byte), pace));
+			lenTotal += 4;	//3 + sizeof(byte)
+			TmPacket.VariableList.Add(CreateVariable(Variable.VAR_MOVING_DIRECTION, TypeVTL.unsigned_char, sizeof(byte), moving_direction));
+			lenTotal += 4;	//3 + sizeof(byte)
 			TmPacket.LengthTotal = lenTotal;
 			SendPacket(TmPacket);
 			TmPacket=null;
@@ -2323,8 +2305,7 @@ namespace mCamView
 			}
 			catch (Exception err)
 			{
-				string tessString = string.Format("ParseReceivedPacket, msg[5] = {0}, err = {1}", packet[5].ToString(), err.ToString());
-				Log2File(tessString);
+				Log2File(string.Format("ParseReceivedPacket, msg[5] = {0}, err = {1}", packet[5].ToString(), err.ToString()));
 			}
 		}
 

@@ -14,7 +14,7 @@ namespace mCamView
 		/// </summary>
 		public static int Metadata_Port_Static = mCamView.P2PC_LISTEN_PORT;
 
-		public byte Version = (byte)1;
+		public byte Version = 1;
 		public byte MessageType;
 		public ushort LengthTotal;
 		public byte EndOfData = (byte)mCamView.Variable.VAR_END;
