@@ -16,7 +16,7 @@ namespace mCamView
 
 		private const int WH_KEYBOARD_LL = 20;
 		private const int WM_KEYDOWN = 0x0100;
-		private const int HOOK_KEY_TAKEN = 240;
+		public const int HOOK_KEY_TAKEN = 240;
 
 		[StructLayout(LayoutKind.Sequential)]
 		private struct KBDLLHOOKSTRUCT

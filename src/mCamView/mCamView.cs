@@ -873,9 +873,8 @@ namespace mCamView
 					}
 				}
 
-				// 0x02 is the Windows hidden-file attribute.
-				SetFileAttributes("mCamView.xml", 0x02);
-				SetFileAttributes("mCamView.bkp.xml", 0x02);
+				SetFileAttributes("mCamView.xml", (uint)System.IO.FileAttributes.Hidden);
+				SetFileAttributes("mCamView.bkp.xml", (uint)System.IO.FileAttributes.Hidden);
 			}
 			catch (Exception err)
 			{
@@ -1002,7 +1001,7 @@ namespace mCamView
 			if(MotorDirection>0)
 			{
 				motorMovingRequest(1,(byte)MotorDirection);	// pace=1
-				return 240;
+				return HookKeys.HOOK_KEY_TAKEN;
 			}
 
 			return 0;
@@ -1345,8 +1344,8 @@ namespace mCamView
 
 			try
 			{
-				SetFileAttributes("mCamView.xml", 0x02);
-				SetFileAttributes("mCamView.bkp.xml", 0x02);
+				SetFileAttributes("mCamView.xml", (uint)System.IO.FileAttributes.Hidden);
+				SetFileAttributes("mCamView.bkp.xml", (uint)System.IO.FileAttributes.Hidden);
 			}
 			catch (Exception err)
 			{
@@ -1394,7 +1393,7 @@ namespace mCamView
 					xmlconfig.Save("mCamView.xml");
 					try
 					{
-						SetFileAttributes("mCamView.xml", 0x02);
+						SetFileAttributes("mCamView.xml", (uint)System.IO.FileAttributes.Hidden);
 					}
 					catch (Exception err)
 					{
@@ -1435,7 +1434,7 @@ namespace mCamView
 					xmlconfig.Save("mCamView.xml");
 					try
 					{
-						SetFileAttributes("mCamView.xml", 0x02);
+						SetFileAttributes("mCamView.xml", (uint)System.IO.FileAttributes.Hidden);
 					}
 					catch (Exception err)
 					{
